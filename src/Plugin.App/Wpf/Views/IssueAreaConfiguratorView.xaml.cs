@@ -9,6 +9,7 @@ using Plugin.Sdk.Wpf.Converters;
 using Plugin.Sdk.Wpf.Services;
 using ReactiveUI;
 using Resto.Front.Api.UI;
+using Splat;
 using Binding = System.Windows.Data.Binding;
 using CheckBox = System.Windows.Controls.CheckBox;
 using KeyEventHandler = System.Windows.Input.KeyEventHandler;
