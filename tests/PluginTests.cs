@@ -1,7 +1,18 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reactive.Disposables;
+using Autofac;
+using Newtonsoft.Json;
+using Plugin.App.Interfaces;
+using Plugin.App.Models;
+using Plugin.App.Services;
+using Plugin.App.Workers;
+using Plugin.Sdk.Extensions.Builder;
+using Plugin.Sdk.Services;
 using Resto.Front.Api;
+using Serilog;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -10,6 +21,8 @@ namespace Plugin.Tests
 {
   public class PluginTests
   {
+    private static readonly string ConfigPath = Path.Combine(new GeneralConstantsService().ConfigFolder, "IssueAreaConfig.json");
+
     [Fact]
     public void EntryPointStartsWorkersAddsMenuButtonAndStops()
     {
@@ -27,10 +40,67 @@ namespace Plugin.Tests
       }
 
       Assert.Contains("Worker RefreshPlatformsWorker started, every 00:00:02", output.ToString());
-      Assert.Contains("started, every 00:01:00", output.ToString());
+      Assert.Contains("Worker PlatformDetectionWorker started, every 00:01:00", output.ToString());
       Assert.DoesNotContain("ERROR", output.ToString());
       Assert.EndsWith("Plugin stopped." + Environment.NewLine, output.ToString());
       Assert.Empty(PluginContext.Operations.Buttons);
+    }
+
+    [Fact]
+    public void DetectionFindsExactlyThePlatformsOnTheLan()
+    {
+      using (var container = BuildContainer())
+      using (Platform.Program.Start("127.0.0.2"))
+      using (Platform.Program.Start("127.0.0.3"))
+        Assert.Equal(
+          new[] { "127.0.0.2", "127.0.0.3" },
+          container.Resolve<IDetectionService>().GetPlatformIPList().Select(ip => ip.ToString()).OrderBy(ip => ip));
+    }
+
+    [Fact]
+    public void DetectionWorkerKeepsFoundPlatformsInAutoIpsWhileEnabled()
+    {
+      using (var container = BuildContainer())
+      using (Platform.Program.Start("127.0.0.2"))
+      {
+        var configuration = container.Resolve<BaseConfigurationService<IssueAreaConfig>>();
+        var worker = container.Resolve<PlatformDetectionWorker>();
+        configuration.Save(new IssueAreaConfig { AutoIps = { "127.0.0.9" } });
+        var saved = File.ReadAllText(ConfigPath);
+
+        worker.Elapsed();
+        Assert.Equal(saved, File.ReadAllText(ConfigPath));
+        Assert.Equal(new[] { "127.0.0.9" }, configuration.Get().AutoIps);
+
+        configuration.Get().AutoIpsEnabled = true;
+        using (Platform.Program.Start("127.0.0.3"))
+        {
+          worker.Elapsed();
+          Assert.Equal(new[] { "127.0.0.2", "127.0.0.3" }, SavedConfig().AutoIps);
+        }
+
+        worker.Elapsed();
+        Assert.Equal(new[] { "127.0.0.2" }, SavedConfig().AutoIps);
+      }
+    }
+
+    private static IssueAreaConfig SavedConfig() =>
+      JsonConvert.DeserializeObject<IssueAreaConfig>(File.ReadAllText(ConfigPath));
+
+    // As EntryPoint builds it, less the screens; its detection scans the /24 of the host's addresses: stubs/lan's loopback.
+    private static IContainer BuildContainer()
+    {
+      Assert.True(Dns.GetHostAddresses(Dns.GetHostName()).All(IPAddress.IsLoopback), "Run the tests inside stubs/lan");
+      File.Delete(ConfigPath);
+      var plugin = new FrontPlugin();
+      return new ContainerBuilder()
+        .AddIiko()
+        .AddLogger(() => new LoggerConfiguration(), plugin.GetTags)
+        .AddAndRegisterWorkers(typeof(EntryPoint).Assembly, new CompositeDisposable())
+        .AddPluginConfigurations(plugin)
+        .AddGeneralConstantsService<GeneralConstantsService>()
+        .RegisterServices(typeof(EntryPoint).Assembly)
+        .Build();
     }
   }
 }

@@ -66,7 +66,7 @@ namespace Plugin.App.Services {
                         && availableIPs.Any()) {
                         parsedAvailableIPs = availableIPs.Select(ipString => IPAddress.Parse(ipString)).ToList();
                     } else {
-                        _logger.Warning("Поиск доступных IP завершен за {Time:F3}. Доступных IP адресов не было найдено");
+                        _logger.Warning("Поиск доступных IP завершен за {Time:F3}. Доступных IP адресов не было найдено", stopwatch.Elapsed.TotalSeconds);
                         return new List<IPAddress>();
                     }
 

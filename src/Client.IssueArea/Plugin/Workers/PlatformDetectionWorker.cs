@@ -27,7 +27,7 @@ namespace Plugin.App.Workers {
         public PlatformDetectionWorker(ILogger logger,
                                        IDetectionService detectionService,
                                        BaseConfigurationService<IssueAreaConfig> configurationService)
-            : base(nameof(RefreshPlatformsWorker), TimeSpan.FromMinutes(1), false, logger) {
+            : base(nameof(PlatformDetectionWorker), TimeSpan.FromMinutes(1), false, logger) {
             _logger = logger;
             _detectionService = detectionService;
             _configurationService = configurationService;
