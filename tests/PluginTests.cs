@@ -1,14 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reactive.Disposables;
 using Autofac;
+using LazyCache;
 using Newtonsoft.Json;
 using Plugin.App.Interfaces;
 using Plugin.App.Models;
 using Plugin.App.Services;
 using Plugin.App.Workers;
+using Plugin.Client.IssueArea.Models;
 using Plugin.Sdk.Extensions.Builder;
 using Plugin.Sdk.Services;
 using Resto.Front.Api;
@@ -81,6 +84,37 @@ namespace Plugin.Tests
 
         worker.Elapsed();
         Assert.Equal(new[] { "127.0.0.2" }, SavedConfig().AutoIps);
+      }
+    }
+
+    [Fact]
+    public void RefreshKeepsTheConnectedPlatformsThatAnswerAndClearDropsThem()
+    {
+      using (var container = BuildContainer())
+      using (Platform.Program.Start("127.0.0.2"))
+      {
+        var configuration = container.Resolve<BaseConfigurationService<IssueAreaConfig>>();
+        var reserves = container.Resolve<IReserveManagementService>();
+        var cache = container.Resolve<IAppCache>();
+        Func<IEnumerable<string>> cached = () =>
+          cache.Get<Dictionary<string, PlatformInfo>>(ReserveManagementService.PlatformsCacheKey)?.Keys.OrderBy(ip => ip);
+        configuration.Save(new IssueAreaConfig { ManualIps = { "127.0.0.2", "127.0.0.4" }, AutoIps = { "127.0.0.3" } });
+
+        using (Platform.Program.Start("127.0.0.3"))
+        {
+          reserves.RefreshReserves();
+          Assert.Equal(new[] { "127.0.0.2" }, cached());
+
+          configuration.Get().AutoIpsEnabled = true;
+          reserves.RefreshReserves();
+          Assert.Equal(new[] { "127.0.0.2", "127.0.0.3" }, cached());
+        }
+
+        reserves.RefreshReserves();
+        Assert.Equal(new[] { "127.0.0.2" }, cached());
+
+        reserves.ClearReserves();
+        Assert.Null(cached());
       }
     }
 
