@@ -4,12 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reactive.Disposables;
+using System.Windows.Input;
 using Autofac;
 using LazyCache;
 using Newtonsoft.Json;
 using Plugin.App.Interfaces;
 using Plugin.App.Models;
 using Plugin.App.Services;
+using Plugin.App.Wpf.ViewModels;
 using Plugin.App.Workers;
 using Plugin.Client.IssueArea.Models;
 using Plugin.Sdk.Extensions.Builder;
@@ -116,6 +118,39 @@ namespace Plugin.Tests
         reserves.ClearReserves();
         Assert.Null(cached());
       }
+    }
+
+    [Fact]
+    public void ConfiguratorLoadsTheConfigAndAddsAndDeletesManualIps()
+    {
+      File.Delete(ConfigPath);
+      new BaseConfigurationService<IssueAreaConfig>(new GeneralConstantsService())
+        .Save(new IssueAreaConfig { ManualIps = { "127.0.0.2" }, HallEnabled = true, DeliveryEnabled = true });
+      var configuration = new BaseConfigurationService<IssueAreaConfig>(new GeneralConstantsService());
+      var viewModel = new IssueAreaConfiguratorViewModel(null, configuration, null, null, null, null);
+
+      viewModel.LoadConfigCommand.Execute().Subscribe();
+      Assert.True(viewModel.IsHallEnabled && viewModel.IsDeliveryEnabled && !viewModel.IsAutoIpsEnabled);
+      Assert.Equal(new[] { "127.0.0.2" }, viewModel.ManualIpCollection);
+
+      viewModel.ManualIp = "127.0.0.5";
+      Assert.True(((ICommand) viewModel.AddManualIpCommand).CanExecute(null));
+      viewModel.AddManualIpCommand.Execute().Subscribe();
+      Assert.Equal(new[] { "127.0.0.2", "127.0.0.5" }, viewModel.ManualIpCollection);
+      Assert.Empty(viewModel.ManualIp);
+
+      viewModel.DeleteManualIpCommand.Execute("127.0.0.2").Subscribe();
+      Assert.Equal(new[] { "127.0.0.5" }, viewModel.ManualIpCollection);
+    }
+
+    [Theory]
+    [InlineData("")]
+    [InlineData("127.0.1")]
+    [InlineData("abc")]
+    public void ConfiguratorCantAddAMalformedManualIp(string ip)
+    {
+      var viewModel = new IssueAreaConfiguratorViewModel(null, null, null, null, null, null) { ManualIp = ip };
+      Assert.False(((ICommand) viewModel.AddManualIpCommand).CanExecute(null));
     }
 
     private static IssueAreaConfig SavedConfig() =>
