@@ -19,8 +19,9 @@ namespace Plugin.Sdk.Wpf.Extensions
     // WPF types are named only where a screen opens: iikoFront has them, a host without WPF never gets there.
     public static ContainerBuilder RegisterScreens(this ContainerBuilder builder, Assembly assembly)
     {
-      builder.RegisterTypes(assembly.CreatableTypes()).AssignableTo<IRoutableViewModel>().AsSelf();
-      builder.RegisterTypes(assembly.CreatableTypes()).AsClosedTypesOf(typeof(IViewFor<>));
+      var types = assembly.CreatableTypes();
+      builder.RegisterTypes(types).AssignableTo<IRoutableViewModel>().AsSelf();
+      builder.RegisterTypes(types).AsClosedTypesOf(typeof(IViewFor<>));
       builder.Register<IScreen>(_ => new AppRouterScreen()).InstancePerLifetimeScope();
       builder.RegisterType<DialogService>().As<IDialogService>();
       builder.RegisterType<ResourceService>().SingleInstance();

@@ -42,7 +42,7 @@ namespace Resto.Front.Api
 
     public IDisposable AddButtonToPluginsMenu(string caption, Action<IViewManager> callback)
     {
-      var button = new MenuButton { Caption = caption, Callback = callback, Menu = this };
+      var button = new MenuButton { Caption = caption, Menu = this };
       lock (Buttons)
         Buttons.Add(button);
       return button;
@@ -52,7 +52,6 @@ namespace Resto.Front.Api
   public sealed class MenuButton : IDisposable
   {
     public string Caption { get; set; }
-    public Action<IViewManager> Callback { get; set; }
     internal PluginsMenu Menu { get; set; }
 
     public void Dispose()
