@@ -21,7 +21,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Threading;
 
 namespace Plugin.App.Wpf.ViewModels {
@@ -77,30 +76,28 @@ namespace Plugin.App.Wpf.ViewModels {
             FindAvailableIpsCommand = ReactiveCommand.CreateFromObservable(FindAvailableIps);
 
             //Слежение за исключениями из команд
-            CompositeDisposable disposables = new CompositeDisposable();
+            _disposables = new CompositeDisposable();
 
-            disposables.Add(LoadConfigCommand.ThrownExceptions
-                                             .Subscribe(ex => {
-                                                 _logger.Error(ex, ex.Message);
-                                             }));
-            disposables.Add(SaveConfigCommand.ThrownExceptions
-                                             .Subscribe(ex => {
-                                                 _logger.Error(ex, ex.Message);
-                                             }));
-            disposables.Add(AddManualIpCommand.ThrownExceptions
+            _disposables.Add(LoadConfigCommand.ThrownExceptions
                                               .Subscribe(ex => {
                                                   _logger.Error(ex, ex.Message);
                                               }));
-            disposables.Add(DeleteManualIpCommand.ThrownExceptions
-                                                 .Subscribe(ex => {
-                                                     _logger.Error(ex, ex.Message);
-                                                 }));
-            disposables.Add(FindAvailableIpsCommand.ThrownExceptions
-                                                   .Subscribe(ex => {
-                                                       _logger.Error(ex, ex.Message);
-                                                   }));
-
-            _disposables = disposables;
+            _disposables.Add(SaveConfigCommand.ThrownExceptions
+                                              .Subscribe(ex => {
+                                                  _logger.Error(ex, ex.Message);
+                                              }));
+            _disposables.Add(AddManualIpCommand.ThrownExceptions
+                                               .Subscribe(ex => {
+                                                   _logger.Error(ex, ex.Message);
+                                               }));
+            _disposables.Add(DeleteManualIpCommand.ThrownExceptions
+                                                  .Subscribe(ex => {
+                                                      _logger.Error(ex, ex.Message);
+                                                  }));
+            _disposables.Add(FindAvailableIpsCommand.ThrownExceptions
+                                                    .Subscribe(ex => {
+                                                        _logger.Error(ex, ex.Message);
+                                                    }));
 
             //Автоматический запуск поиска IP адресов
             this.WhenValueChanged(x => x.IsAutoIpsEnabled)
@@ -188,7 +185,7 @@ namespace Plugin.App.Wpf.ViewModels {
         /// <summary>
         /// Свойство - Dispatcher текущего окна
         /// </summary>
-        public Dispatcher Dispatcher => ((HostScreen as AppRouterScreen).View as Window).Dispatcher;
+        public Dispatcher Dispatcher => (HostScreen as AppRouterScreen).View.Dispatcher;
 
         /// <summary>
         /// Свойство - Путь к ViewModel конфигуратора модуля выдачи
@@ -219,7 +216,7 @@ namespace Plugin.App.Wpf.ViewModels {
         /// Свойство - Команда закрытия конфигуратора
         /// </summary>
         public ReactiveCommand<Unit, Unit> CloseCommand =>
-            ReactiveCommand.Create(((HostScreen as AppRouterScreen).View as Window).Close);
+            ReactiveCommand.Create((HostScreen as AppRouterScreen).View.Close);
 
         /// <summary>
         /// Свойство - Команда добавления нового ручного IP адреса
@@ -245,18 +242,15 @@ namespace Plugin.App.Wpf.ViewModels {
         /// <returns>Поток</returns>
         public IObservable<Unit> FindAvailableIps() {
             return Observable.StartAsync(() => Task.Factory.StartNew(() => {
-                List<string> autoIpList;
                 List<IPAddress> availablePlatforms = _detectionService.GetPlatformIPList();
 
                 if (availablePlatforms is null || availablePlatforms.Any() is false) {
                     Dispatcher.Invoke(() => {
                         _dialogService.ShowNotification("ОШИБКА", "Не удалось обнаружить доступные платформы, проверьте подключение к интернету", "НАЗАД");
                     });
-
-                    autoIpList = new List<string>();
                 }
 
-                autoIpList = availablePlatforms.Select(ip => ip.ToString()).ToList();
+                var autoIpList = availablePlatforms.Select(ip => ip.ToString()).ToList();
 
                 Dispatcher.Invoke(() => {
                     AutoIpCollection = new ObservableCollection<string>(autoIpList);
@@ -287,9 +281,7 @@ namespace Plugin.App.Wpf.ViewModels {
         public IObservable<Unit> SaveConfig() {
             return Observable.StartAsync(() => Task.Factory.StartNew(() => {
                 try {
-                    IssueAreaConfig config;
-
-                    config = new IssueAreaConfig() {
+                    var config = new IssueAreaConfig {
                         AutoIps = AutoIpCollection.ToList(),
                         ManualIps = ManualIpCollection.ToList(),
                         AutoIpsEnabled = IsAutoIpsEnabled,
