@@ -2,17 +2,11 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Input;
 using Plugin.App.Wpf.ViewModels;
 using Plugin.Sdk.Wpf.Converters;
 using Plugin.Sdk.Wpf.Services;
 using ReactiveUI;
-using Resto.Front.Api.UI;
 using Splat;
-using Binding = System.Windows.Data.Binding;
-using CheckBox = System.Windows.Controls.CheckBox;
-using KeyEventHandler = System.Windows.Input.KeyEventHandler;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace Plugin.App.Wpf.Views
@@ -73,18 +67,6 @@ namespace Plugin.App.Wpf.Views
               ViewModel,
               vm => vm.IsHallEnabled,
               v => v.IsHallEnabled.IsChecked)
-            .DisposeWith(disposable);
-          this
-            .Bind(
-              ViewModel,
-              vm => vm.IsHallEnabled,
-              v => v.IsHallEnabled.IsChecked)
-            .DisposeWith(disposable);
-          this
-            .Bind(
-              ViewModel,
-              vm => vm.IsDeliveryEnabled,
-              v => v.IsDeliveryEnabled.IsChecked)
             .DisposeWith(disposable);
           this
             .WhenAnyObservable(x => x.ViewModel.FindAvailableIpsCommand.IsExecuting)
