@@ -58,9 +58,7 @@ namespace Plugin.App.Services {
                 try {
                     stopwatch = Stopwatch.StartNew();
 
-                    availableIPs = GetAvailableIpList().Result.ToList();
-                    parsedAvailableIPs = new List<IPAddress>();
-
+                    availableIPs = GetAvailableIpList().Result;
 
                     if (availableIPs != null
                         && availableIPs.Any()) {

@@ -86,4 +86,4 @@ namespace Plugin.App.Workers {
             if (currentConfig.AutoIpsEnabled) _configurationService.Save(currentConfig);
         }
     }
-};
+}
