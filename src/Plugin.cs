@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Autofac;
-using Autofac.Core;
 using LazyCache;
 using Plugin.Sdk.Extensions.Builder;
 using Plugin.Sdk.Extensions.Container;
-using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Wpf.Extensions;
-using Plugin.Sdk.Wpf.Services;
 using Resto.Front.Api;
 using Resto.Front.Api.Attributes;
 using Serilog;
@@ -124,7 +121,7 @@ namespace Plugin
         .RegisterType<Client.IssueArea.Client.PlatformClient>()
         .As<Client.IssueArea.Interfaces.IPlatformClient>();
       builder
-        .Register(_ => _.Resolve<Plugin.Sdk.Services.BaseConfigurationService<Plugin.App.Models.IssueAreaConfig>>().Get());
+        .Register(context => context.Resolve<Plugin.Sdk.Services.BaseConfigurationService<Plugin.App.Models.IssueAreaConfig>>().Get());
     }
 
     public void Run(IContainer container, System.Reactive.Disposables.CompositeDisposable subscription)
